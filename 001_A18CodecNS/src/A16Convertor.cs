@@ -145,6 +145,8 @@ namespace A18Codec_NS
 
             // The resampled temp file is encoded, not wavFile. For this encoder 0 means success.
             int ret = A18Encode(eRate, tempFile);
+            // The resampled temp file is removed whatever the encoder returned.
+            System.IO.File.Delete(tempFile);
             if (ret == 0)
             {
                 // The encoded file is named after the temp file, in the temp folder.
@@ -153,12 +155,12 @@ namespace A18Codec_NS
 
                 if (System.IO.File.Exists(a18file))
                 {
-                    // Both intermediate files are removed only once the destination exists.
+                    // The encoded file in the temp folder is removed once copied, even when the
+                    // destination is then not found.
                     System.IO.File.Copy(a18file, destPath, true);
+                    System.IO.File.Delete(a18file);
                     if (System.IO.File.Exists(destPath))
                     {
-                        System.IO.File.Delete(a18file);
-                        System.IO.File.Delete(tempFile);
                         return destPath;
                     }
                 }
