@@ -161,8 +161,9 @@ namespace JalvoTix
                         }
                     }
                     // The step stays 3 from the progress screen until back or restart, so removing
-                    // a pen there cancels the run and shows the cancel screen.
-                    if (__ind_state == 3) // check jaldetia audio pen plug
+                    // a pen cancels the run only while the worker still runs; the finish and cancel
+                    // screens stay.
+                    if (__ind_state == 3 && bg_worker != null && bg_worker.IsBusy) // check jaldetia audio pen plug
                     {
                         this.but_endconvert_Click(null, null);
                     }
