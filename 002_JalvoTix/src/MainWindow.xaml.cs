@@ -397,6 +397,13 @@ namespace JalvoTix
                     lberrorbox.Visibility = Visibility.Visible;
                     return;
                 }
+                // The pen choice is cleared when the last pen is unplugged, so the target is
+                // chosen again on the previous step.
+                if (!but_pen.Focusable && !but_folder.Focusable)
+                {
+                    StateMachine_Next(-1);
+                    return;
+                }
                 Copy2Destination();// next is on background worker 
                 // The worker is already running when the progress screen is shown. Its completion
                 // moves on from step 3.
@@ -443,6 +450,10 @@ namespace JalvoTix
             {
                 lbstatus.Content = "Kopiere auf den Jaldetia Audiostift " + e.UserState.ToString();
             }
+            else if (e.ProgressPercentage == 999)
+            {
+                MessageBox.Show(e.UserState.ToString());
+            }
             else
             {
                 lbstatus.Content = "Wandle Dateien um " + e.UserState.ToString() + "(" + e.ProgressPercentage.ToString() + "%)";
@@ -450,9 +461,9 @@ namespace JalvoTix
         }
         private void Bg_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled gives step 3 + 2 = the cancel screen. Normal completion gives step 3 + 1 =
-            // the finish screen.
-            if (e.Cancelled)
+            // Cancelled or failed gives step 3 + 2 = the cancel screen. Normal completion gives
+            // step 3 + 1 = the finish screen.
+            if (e.Cancelled || e.Error != null)
                 StateMachine_Next(2);
             else
                 StateMachine_Next(1);
@@ -507,7 +518,9 @@ namespace JalvoTix
                     }
                     DirectoryInfo source = new DirectoryInfo(tmppath);
 
-                    foreach (UsbDisk pen in connectedUsbDevice)
+                    // A copy of the list is walked, as the UI thread adds and removes pens while
+                    // this runs.
+                    foreach (UsbDisk pen in connectedUsbDevice.ToArray())
                     {
                         if (bg_worker.CancellationPending)
                         {
