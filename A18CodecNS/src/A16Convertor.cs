@@ -110,8 +110,7 @@ namespace A18Codec_NS
 
             // Returns a path that starts with a backslash and has no extension. It is appended
             // directly to rootPath.
-            string fullpath = "\\" + strFolder + "\\" + strLocale + "\\" + stickerID;
-            return fullpath;
+            return "\\" + strFolder + "\\" + strLocale + "\\" + stickerID;
         }
 
         public static string Wav2A18(string wavFile, string stickerID, string rootPath, int eRate = 16000, bool bMorphing = false)
@@ -196,7 +195,7 @@ namespace A18Codec_NS
                 {
                     // Estimates 10% of the input size, e.g. 1,000,000 bytes gives 100,000. Any
                     // exception leaves the estimate at 0.
-                    sum += (long)((double)(fileInfo.Length) * COMPRESSION_RATE);
+                    sum += (long)(fileInfo.Length * COMPRESSION_RATE);
                 }
             }
             catch (Exception)

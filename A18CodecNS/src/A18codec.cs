@@ -32,12 +32,12 @@ namespace A18Codec_NS
             int new_outputRate = 16000;
 
             // Create Reader for wav file
-            using (WaveFileReader mp3 = new WaveFileReader(_inPath_))
+            using (WaveFileReader wav = new WaveFileReader(_inPath_))
             {
                 // Create Output Format, with Custom Sample Rate
                 WaveFormat outFormat = new WaveFormat(new_outputRate, 1);
                 // Create a Resampler, using MediaFoundation (no quality settings, but removes DMO Resampler Noise)
-                using (var resampler = new MediaFoundationResampler(mp3, outFormat))
+                using (var resampler = new MediaFoundationResampler(wav, outFormat))
                 {
                     // Write the Stream of the resampler to an output WAV file, this will have the new sample rate.
                     WaveFileWriter.CreateWaveFile(_outPath_, resampler);
@@ -53,9 +53,7 @@ namespace A18Codec_NS
         public static bool Convert2A18(string _inPath_, string _outPath_)
         {
             // sample rate conversion to 16kHz
-            string a18 = A16Convertor.Wav2A18(_inPath_, _outPath_);
-
-            return (a18 != null);
+            return A16Convertor.Wav2A18(_inPath_, _outPath_) != null;
         }
 
         /// <summary>
@@ -65,9 +63,7 @@ namespace A18Codec_NS
         public static bool Convert2A18(string _inPath_, string _sticker_num, string _outPath_)
         {
             // sample rate conversion to 16kHz
-            string a18 = A16Convertor.Wav2A18(_inPath_, _sticker_num, _outPath_);
-
-            return (a18 != null);
+            return A16Convertor.Wav2A18(_inPath_, _sticker_num, _outPath_) != null;
         }
 
         public void Equalizer()
