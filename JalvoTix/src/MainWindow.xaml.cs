@@ -227,9 +227,6 @@ namespace JalvoTix
             {
                 string[] filenames = (string[])e.Data.GetData(DataFormats.FileDrop);
                 int nAc = 0;
-                // This is the same full-path array as filenames, so each Item gets the file name
-                // and the full path.
-                string[] safenames = (string[])e.Data.GetData(DataFormats.FileDrop);
                 // A drop replaces the whole list. If nothing is accepted, the list stays empty and
                 // the count label blank.
                 _items.Clear();
@@ -240,7 +237,7 @@ namespace JalvoTix
                     // files are skipped without a message.
                     if (System.IO.Path.GetExtension(filenames[i]).ToUpper().Contains("WAV") || System.IO.Path.GetExtension(filenames[i]).ToUpper().Contains("MP3"))
                     {
-                        _items.Add(new Item(System.IO.Path.GetFileName(filenames[i]),safenames[i],false));
+                        _items.Add(new Item(System.IO.Path.GetFileName(filenames[i]),filenames[i],false));
                         nAc++;
                     }
                 }
@@ -412,7 +409,7 @@ namespace JalvoTix
             }
             catch (System.Exception err)
             {
-                lberrorbox.Content = err.Message.ToString();
+                lberrorbox.Content = err.Message;
                 lberrorbox.Visibility = Visibility.Visible;
 
             }
@@ -480,7 +477,7 @@ namespace JalvoTix
                 CopyFilesRecursively(dir, target.CreateSubdirectory(dir.Name));
             foreach (FileInfo file in source.GetFiles())
             {
-                Debug.Print("source files " + file.FullName.ToString());
+                Debug.Print("source files " + file.FullName);
                 file.CopyTo(System.IO.Path.Combine(target.FullName, file.Name), true);
             }
                 
@@ -537,8 +534,8 @@ namespace JalvoTix
                 }
                 catch (System.Exception erx)
                 {
-                    Debug.Print("copying files error ->" + erx.Message.ToString());
-                    bg_worker.ReportProgress(999, erx.Message.ToString());
+                    Debug.Print("copying files error ->" + erx.Message);
+                    bg_worker.ReportProgress(999, erx.Message);
                     // Any error ends the run as cancelled, so the completion handler shows the
                     // cancel screen.
                     e.Cancel = true;
@@ -563,7 +560,7 @@ namespace JalvoTix
                 }
                 catch (System.Exception erx)
                 {
-                    bg_worker.ReportProgress(999, erx.Message.ToString());
+                    bg_worker.ReportProgress(999, erx.Message);
                     e.Cancel = true;
                 }
 
@@ -580,7 +577,7 @@ namespace JalvoTix
             StateMachine_Next(2);
         }
 
-        private void But_goodbyte_MouseDown(object sender, MouseButtonEventArgs e)
+        private void But_goodbye_MouseDown(object sender, MouseButtonEventArgs e)
         {
             Close();
         }
@@ -633,7 +630,6 @@ namespace JalvoTix
                     Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
                 // Get the dragged ListBoxItem
-                ListBox listBox = sender as ListBox;
                 ListBoxItem listBoxItem =
                     FindVisualParent<ListBoxItem>(e.OriginalSource as DependencyObject);
                 if (listBoxItem != null)
@@ -660,7 +656,6 @@ namespace JalvoTix
             {
                 string[] filenames = (string[])e.Data.GetData(DataFormats.FileDrop);
                 int nAc = 0;
-                string[] safenames = (string[])e.Data.GetData(DataFormats.FileDrop);
 
                 _items.Clear();
                 lbNumfiles.Content = "";
@@ -669,7 +664,7 @@ namespace JalvoTix
                 {
                     if (System.IO.Path.GetExtension(filenames[i]).ToUpper().Contains("WAV") || System.IO.Path.GetExtension(filenames[i]).ToUpper().Contains("MP3"))
                     {
-                        _items.Add(new Item(System.IO.Path.GetFileName(filenames[i]),safenames[i],false));
+                        _items.Add(new Item(System.IO.Path.GetFileName(filenames[i]),filenames[i],false));
                         nAc++;
                     }
 
